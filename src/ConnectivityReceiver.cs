@@ -1,0 +1,43 @@
+using Android.Net;
+
+namespace GaldaLin.TouchApp.Viewer.Android;
+
+public interface IConnectivityListener
+{
+    void ConnectivityChanged(bool isAvailable);
+}
+
+// Hands each change of the network's state to the web client and the listener.
+public class ConnectivityReceiver : BroadcastReceiver
+{
+    private const string TAG = "ConnectivityReceiver";
+    private readonly IConnectivityListener listener;
+    private readonly InterceptingWebClient client;
+    private bool isOnline;
+
+    public ConnectivityReceiver(bool isOnline, IConnectivityListener listener, InterceptingWebClient client)
+    {
+        this.isOnline = isOnline;
+        this.listener = listener;
+        this.client = client;
+    }
+
+    public override void OnReceive(Context context, Intent intent)
+    {
+        var activeInfo = ((ConnectivityManager)context.GetSystemService(Context.ConnectivityService)).ActiveNetworkInfo;
+        SetNetworkAvailability(activeInfo != null && activeInfo.IsConnectedOrConnecting);
+    }
+
+    public void SetNetworkAvailability(bool isAvailable)
+    {
+        if (isAvailable == isOnline)
+            return;
+        isOnline = isAvailable;
+        TraceLog.Info(TAG, "Network available: {0}", isAvailable);
+        client.IsOnline = isAvailable;
+        listener.ConnectivityChanged(isAvailable);
+    }
+
+    public void RegisterSelf(Context context) => context.RegisterReceiver(this, new IntentFilter(ConnectivityManager.ConnectivityAction));
+    public void UnregisterSelf(Context context) => context.UnregisterReceiver(this);
+}

@@ -1,0 +1,45 @@
+namespace GaldaLin.TouchApp.Viewer.Android;
+
+// Online, notes the URLs that a page requests, for the cache; offline, serves them from the cache.
+public class InterceptingWebClient : WebViewClient
+{
+    private List<string> requested = new();
+
+    public InterceptingWebClient(bool isOnline) => IsOnline = isOnline;
+
+    public bool IsOnline { get; set; }
+    public event EventHandler<WebViewLoadedEventArgs> PageFinished;
+    public event EventHandler<WebViewErrorEventArgs> ReceivedError;
+
+    public override WebResourceResponse ShouldInterceptRequest(WebView view, string url)
+    {
+        if (!IsOnline)
+            return Cache.Instance.Lookup(url);
+        if (url.StartsWith("http"))
+            requested.Add(url);
+        return null;
+    }
+
+    public override void OnPageFinished(WebView view, string url)
+    {
+        var cacheRequest = requested;
+        requested = new();
+        PageFinished?.Invoke(this, new WebViewLoadedEventArgs { CacheRequest = cacheRequest });
+    }
+
+    public override void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl)
+    {
+        requested.Clear();
+        ReceivedError?.Invoke(this, new WebViewErrorEventArgs { FailingUrl = failingUrl });
+    }
+}
+
+public class WebViewLoadedEventArgs : EventArgs
+{
+    public List<string> CacheRequest { get; set; }
+}
+
+public class WebViewErrorEventArgs : EventArgs
+{
+    public string FailingUrl { get; set; }
+}

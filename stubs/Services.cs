@@ -1,0 +1,47 @@
+// Stand-ins for the outside services: the notification hub (WindowsAzure.Messaging), ShortcutBadger, the
+// analytics service and the secure container's sign-in (the host's signin plays it). Each logs what it is asked.
+namespace WindowsAzure.Messaging
+{
+    public class NotificationHub
+    {
+        readonly string path;
+
+        public NotificationHub(string notificationHubPath, string connectionString, Context context)
+        {
+            var keys = connectionString.Split(';').Select(part => part.Split('=')[0]).ToList();
+            if (!keys.Contains("Endpoint") || !keys.Contains("SharedAccessKey"))
+                throw new ArgumentException("connection string without Endpoint or SharedAccessKey");
+            path = notificationHubPath;
+        }
+
+        public void Register(string gcmRegistrationId, params string[] tags) => Log.Info("NotificationHub", $"{path}: registered {gcmRegistrationId} with tags [{string.Join(",", tags)}]");
+    }
+}
+
+namespace ME.Leolin.Shortcutbadger
+{
+    public static class ShortcutBadger
+    {
+        public static void ApplyCount(Context context, int badgeCount) => Log.Info("ShortcutBadger", $"badge {badgeCount}");
+    }
+}
+
+namespace Analytics
+{
+    public class Tracker
+    {
+        public string TrackerId { get; set; }
+        public void SendScreenView(string screenName) => Hit("screen " + screenName);
+        public void SendEvent(string category, string action, string label) => Hit($"event {category}/{action}/{label}");
+        public void SendError(string description, bool fatal) => Hit("error " + description);
+        void Hit(string hit) => Log.Info("Analytics", $"[{TrackerId}] {hit}");
+    }
+}
+
+namespace SecureContainer
+{
+    public static class Session
+    {
+        public static bool IsAuthorized { get; internal set; }
+    }
+}
