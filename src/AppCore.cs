@@ -8,8 +8,8 @@ public static class AppCore
     internal const string KEY_APPINFO = "appinfo";
     internal static readonly HttpClient Http = new();
 
-    public static AppInfo BundleAppInfo { get; internal set; } = JsonConvert.DeserializeObject<AppInfo>(new StreamReader(global::Android.App.Application.Context.Assets.Open("appinfo.json")).ReadToEnd());
-    // The copy last fetched from the server, once there is one.
+    public static AppInfo BundleAppInfo { get; internal set; } = JsonConvert.DeserializeObject<AppInfo>(new StreamReader(Application.Context.Assets.Open("appinfo.json")).ReadToEnd());
+    // The server's copy, once one is stored.
     public static AppInfo CurrentAppInfo => JsonConvert.DeserializeObject<AppInfo>(PersistentLayer.Instance.GetString(KEY_APPINFO, "null")) ?? BundleAppInfo;
     public static bool IsDisabled => CurrentAppInfo.Disabled;
     public static bool IsPreviewApp => BundleAppInfo.IsPreview;
@@ -23,7 +23,6 @@ public static class AppInfoCache
 {
     private const string TAG = "AppInfoCache";
 
-    // True only when the server's AppInfo differs from the one stored before.
     public static async Task<bool> UpdateAppInfo(CancellationToken cancelToken)
     {
         string url = AppCore.BundleAppInfo.ServerUrl + "/appinfo.json";

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// Copies of the pages shown online, for InterceptingWebClient to serve offline.
 public class Cache
 {
     private const string TAG = "Cache";
@@ -19,7 +18,6 @@ public class Cache
         TraceLog.Info(TAG, "Caching {0}", on ? "enabled" : "disabled");
     }
 
-    // Every URL is tried; the failures come together at the end.
     public async Task ExecuteUpdates(IEnumerable<string> requests)
     {
         if (!enabled)
@@ -31,7 +29,6 @@ public class Cache
             {
                 var response = (await AppCore.Http.GetAsync(url)).EnsureSuccessStatusCode();
                 entries[url] = (response.Content.Headers.ContentType?.MediaType, await response.Content.ReadAsByteArrayAsync());
-                TraceLog.Verbose(TAG, "Cached {0}", url);
             }
             catch (HttpRequestException ex)
             {

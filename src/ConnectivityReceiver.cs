@@ -7,20 +7,14 @@ public interface IConnectivityListener
     void ConnectivityChanged(bool isAvailable);
 }
 
-// Hands each change of the network's state to the web client and the listener.
 public class ConnectivityReceiver : BroadcastReceiver
 {
-    private const string TAG = "ConnectivityReceiver";
     private readonly IConnectivityListener listener;
     private readonly InterceptingWebClient client;
     private bool isOnline;
 
     public ConnectivityReceiver(bool isOnline, IConnectivityListener listener, InterceptingWebClient client)
-    {
-        this.isOnline = isOnline;
-        this.listener = listener;
-        this.client = client;
-    }
+        => (this.isOnline, this.listener, this.client) = (isOnline, listener, client);
 
     public override void OnReceive(Context context, Intent intent)
     {
@@ -33,7 +27,6 @@ public class ConnectivityReceiver : BroadcastReceiver
         if (isAvailable == isOnline)
             return;
         isOnline = isAvailable;
-        TraceLog.Info(TAG, "Network available: {0}", isAvailable);
         client.IsOnline = isAvailable;
         listener.ConnectivityChanged(isAvailable);
     }

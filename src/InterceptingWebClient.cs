@@ -1,13 +1,12 @@
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// Online, notes the URLs that a page requests, for the cache; offline, serves them from the cache.
 public class InterceptingWebClient : WebViewClient
 {
     private List<string> requested = new();
 
     public InterceptingWebClient(bool isOnline) => IsOnline = isOnline;
 
-    public bool IsOnline { get; set; }
+    public bool IsOnline;
     public event EventHandler<WebViewLoadedEventArgs> PageFinished;
     public event EventHandler<WebViewErrorEventArgs> ReceivedError;
 
@@ -36,10 +35,10 @@ public class InterceptingWebClient : WebViewClient
 
 public class WebViewLoadedEventArgs : EventArgs
 {
-    public List<string> CacheRequest { get; set; }
+    public List<string> CacheRequest;
 }
 
 public class WebViewErrorEventArgs : EventArgs
 {
-    public string FailingUrl { get; set; }
+    public string FailingUrl;
 }

@@ -3,9 +3,7 @@ using Gcm.Client;
 
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// The launcher: refreshes AppInfo, sends a disabled or preview app to its own screen, else
-// shows the pushed URL (or hands it to the browser) or the start page, and registers for push.
-[Activity(Label = "@string/app_name", MainLauncher = true)]
+[Activity(MainLauncher = true)]
 public class MainActivity : Activity
 {
     private const string TAG = "MainActivity";
@@ -39,7 +37,7 @@ public class MainActivity : Activity
     }
 }
 
-[Activity(Label = "Preview")]
+[Activity]
 public class ChoosePreviewActivity : Activity
 {
     protected override void OnCreate(Bundle savedInstanceState)
@@ -50,28 +48,18 @@ public class ChoosePreviewActivity : Activity
     }
 }
 
-[Activity(Label = "Notification", ParentActivity = typeof(MainActivity))]
+[Activity(ParentActivity = typeof(MainActivity))]
 public class PushLogDetailsActivity : Activity
 {
-    private const string TAG = "PushLogDetails";
-
     protected override void OnCreate(Bundle savedInstanceState)
     {
         base.OnCreate(savedInstanceState);
         SetContentView(Resource.Layout.PushLogDetails);
-        int id = Intent.GetIntExtra("id", -1);
-        var log = AppCore.PushLogDB.ReadLog(id);
-        if (log == null)
-        {
-            TraceLog.Warn(TAG, "No push log {0}", id);
-            Finish();
-            return;
-        }
+        var log = AppCore.PushLogDB.ReadLog(Intent.GetIntExtra("id", -1));
         FindViewById<TextView>(Resource.Id.pushlog_text).Text = log.Title + ": " + log.Message;
     }
 }
 
-// Hands GCM's registration and message intents to GcmService.
 [IntentFilter(new[] { GcmClient.ActionRegistration, GcmClient.ActionReceive })]
 public class GcmBroadcastReceiver : GcmBroadcastReceiverBase<GcmService>
 {

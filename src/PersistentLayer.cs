@@ -2,23 +2,21 @@ using System.Collections.Concurrent;
 
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// The app's settings. This host has no device storage, so they are kept in memory; each edit is
-// written at once and Commit has nothing left to do.
-public class PersistentLayer
+// Kept in memory: each edit is written at once, and Commit has nothing left to do.
+public class PersistentLayer : ConcurrentDictionary<string, object>
 {
     public static PersistentLayer Instance { get; } = new();
-    internal readonly ConcurrentDictionary<string, object> Values = new();
 
-    private T Get<T>(string key, T defValue) => Values.TryGetValue(key, out var v) ? (T)v : defValue;
+    private T Get<T>(string key, T defValue) => TryGetValue(key, out var v) ? (T)v : defValue;
     public bool GetBool(string key, bool defValue) => Get(key, defValue);
     public string GetString(string key, string defValue) => Get(key, defValue);
     public DateTime GetDateTime(string key, DateTime defValue) => Get(key, defValue);
     public ICollection<string> GetStringSet(string key, ICollection<string> defValues) => Get(key, defValues);
     public PersistentLayer Edit() => this;
-    public PersistentLayer RemoveKey(string key) => With(Values.TryRemove(key, out _));
-    public PersistentLayer PutString(string key, string value) => With(Values[key] = value);
-    public PersistentLayer PutStringSet(string key, ICollection<string> values) => With(Values[key] = values);
-    public PersistentLayer PutDateTime(string key, DateTime value) => With(Values[key] = value);
+    public PersistentLayer RemoveKey(string key) => With(TryRemove(key, out _));
+    public PersistentLayer PutString(string key, string value) => With(this[key] = value);
+    public PersistentLayer PutStringSet(string key, ICollection<string> values) => With(this[key] = values);
+    public PersistentLayer PutDateTime(string key, DateTime value) => With(this[key] = value);
     public bool Commit() => true;
     private PersistentLayer With(object _) => this;
 }

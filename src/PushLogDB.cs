@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// The push messages' log entries fetched from the server, and which of them are new.
 public class PushLogDB
 {
     private const string TAG = "PushLogDB";
@@ -25,11 +24,9 @@ public class PushLogDB
 
     public int GetNewLogCount() => logs.Values.Count(log => log.IsNew);
 
-    // The entry, now read; null when it was never fetched.
     public PushLog ReadLog(int id)
     {
-        if (!logs.TryGetValue(id, out var log))
-            return null;
+        var log = logs[id];
         log.IsNew = false;
         return log;
     }
@@ -37,8 +34,8 @@ public class PushLogDB
 
 public class PushLog
 {
-    public string Title { get; set; }
-    public string Message { get; set; }
+    public string Title;
+    public string Message;
     [JsonIgnore]
-    public bool IsNew { get; set; }
+    public bool IsNew;
 }

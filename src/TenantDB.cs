@@ -6,7 +6,7 @@ public class TenantDB
 
     public Tenant CurrentTenant => AppCore.CurrentAppInfo.Tenant;
 
-    // Runs in the background; the splash keys are stored only once the image is saved.
+    // The splash keys are stored once the image is saved.
     public async void ScheduleDownloadSplash(Tenant tenant)
     {
         try

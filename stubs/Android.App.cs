@@ -5,7 +5,7 @@ using Android.Graphics;
 
 namespace Android.App;
 
-public sealed class ActivityAttribute : Attribute
+public class ActivityAttribute : Attribute
 {
     public string Label;
     public bool MainLauncher, HardwareAccelerated;
@@ -14,11 +14,11 @@ public sealed class ActivityAttribute : Attribute
     public Type ParentActivity;
 }
 
-public sealed class ServiceAttribute : Attribute
+public class ServiceAttribute : Attribute
 {
 }
 
-public sealed class IntentFilterAttribute : Attribute
+public class IntentFilterAttribute : Attribute
 {
     public IntentFilterAttribute(string[] actions) => Actions = actions;
     public string[] Actions { get; }
@@ -27,22 +27,12 @@ public sealed class IntentFilterAttribute : Attribute
 public class Application : Context
 {
     public static Context Context { get; } = new Application();
-    // The installed app's code: the host sets it.
+    // The installed app: the host sets it.
     public static Assembly App;
 
     internal static string Path(string file) => AppContext.BaseDirectory + file;
     internal static string ResourceName(string kind, int id) => App.GetTypes().First(t => t.Name == "Resource").GetNestedType(kind)
         .GetFields().First(f => (int)f.GetValue(null) == id).Name;
-}
-
-public abstract class Service : Context
-{
-}
-
-public abstract class IntentService : Service
-{
-    protected abstract void OnHandleIntent(Intent intent);
-    internal void Handle(Intent intent) => OnHandleIntent(intent);
 }
 
 public class Activity : Context
@@ -114,7 +104,7 @@ public class Activity : Context
 public class TaskStackBuilder
 {
     readonly List<Intent> intents = new();
-    public static TaskStackBuilder Create(Context context) => new TaskStackBuilder();
+    public static TaskStackBuilder Create(Context context) => new();
     public Intent[] GetIntents() => intents.ToArray();
 
     public TaskStackBuilder AddNextIntentWithParentStack(Intent nextIntent)
@@ -139,7 +129,7 @@ public class PendingIntent
     PendingIntent(Intent[] intents) => this.intents = intents;
     public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new(new[] { intent });
     public static PendingIntent GetActivities(Context context, int requestCode, Intent[] intents, PendingIntentFlags flags) => new(intents);
-    public override string ToString() => string.Join(" > ", intents.Select(i => i.ToString()));
+    public override string ToString() => string.Join(" > ", intents.Select(i => i.Component.Name));
 
     public void Send()
     {

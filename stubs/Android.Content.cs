@@ -21,7 +21,7 @@ public class Context
     public Resources Resources { get; } = new();
     public AssetManager Assets { get; } = new();
     public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Application.Path("files")).FullName);
-    public string GetString(int resId) => Resources.GetString(resId);
+    public string GetString(int resId) => Regex.Match(File.ReadAllText(Application.Path("Resources/values/Strings.xml")), $"\"{Application.ResourceName("String", resId)}\">(.*)<").Groups[1].Value;
     public void StartActivity(Type type) => StartActivity(new Intent(this, type));
     public void StartActivity(Intent intent) => Activity.Launch(intent);
 
@@ -35,13 +35,13 @@ public class Context
     public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
     {
         Receivers.Add((receiver, filter.Action));
-        Log.Info("ActivityManager", "registered " + receiver);
+        Log.Info("ActivityManager", "registered " + receiver.GetType().Name);
     }
 
     public void UnregisterReceiver(BroadcastReceiver receiver)
     {
         Receivers.RemoveAll(r => r.Receiver == receiver);
-        Log.Info("ActivityManager", "unregistered " + receiver);
+        Log.Info("ActivityManager", "unregistered " + receiver.GetType().Name);
     }
 
     // Reaches the registered receivers, then the app's receivers whose [IntentFilter] names the action.
@@ -57,7 +57,6 @@ public class Context
 
 public class Resources
 {
-    public string GetString(int id) => Regex.Match(File.ReadAllText(Application.Path("Resources/values/Strings.xml")), $"\"{Application.ResourceName("String", id)}\">(.*)<").Groups[1].Value;
 }
 
 public class AssetManager
@@ -85,7 +84,6 @@ public class Intent
     public int GetIntExtra(string name, int defaultValue) => Get(name, defaultValue);
     public bool GetBooleanExtra(string name, bool defaultValue) => Get(name, defaultValue);
     T Get<T>(string name, T defaultValue) => Extras.Values.TryGetValue(name, out var v) && v is T t ? t : defaultValue;
-    public override string ToString() => Component?.Name ?? $"{Action} {Data}";
 }
 
 public class IntentFilter
@@ -97,5 +95,4 @@ public class IntentFilter
 public abstract class BroadcastReceiver
 {
     public abstract void OnReceive(Context context, Intent intent);
-    public override string ToString() => GetType().Name;
 }

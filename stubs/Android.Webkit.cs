@@ -16,10 +16,10 @@ public class WebResourceResponse
 
 public class WebSettings
 {
-    public bool JavaScriptEnabled { get; set; }
-    public bool UseWideViewPort { get; set; }
-    public bool BuiltInZoomControls { get; set; }
-    public bool DisplayZoomControls { get; set; }
+    public bool JavaScriptEnabled;
+    public bool UseWideViewPort;
+    public bool BuiltInZoomControls;
+    public bool DisplayZoomControls;
     public void SetGeolocationEnabled(bool flag) { }
     public void SetSupportZoom(bool support) { }
 }
@@ -71,7 +71,7 @@ public class WebView : Android.Views.View
             if (response != null)
                 html = new StreamReader(response.Data).ReadToEnd();
             else if (url.StartsWith(ASSETS))
-                html = File.ReadAllText(Application.Path("Assets/" + url.Substring(ASSETS.Length)));
+                html = File.ReadAllText(Application.Path(url.Replace(ASSETS, "Assets/")));
             else if (!ConnectivityManager.Online)
                 throw new IOException("no network");
             else

@@ -77,12 +77,10 @@ namespace Android.OS
 
         internal void Run(Action work)
         {
-            var caller = Current;
             SetSynchronizationContext(this);
             work();
             while (pending > 0 || queue.Count > 0)
                 queue.Take()();
-            SetSynchronizationContext(caller);
         }
     }
 }
@@ -125,8 +123,8 @@ namespace Android.Locations
 
     public class Location
     {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
+        public double Latitude;
+        public double Longitude;
     }
 
     public class LocationManager

@@ -1,5 +1,4 @@
 // Stand-in for the device's shell: the host's commands, one a line, each run on the app's main thread.
-using System.Globalization;
 using System.Text.RegularExpressions;
 using Android.Locations;
 using Android.Support.V7.App;
@@ -10,15 +9,43 @@ namespace Android.App;
 
 public static class Device
 {
+    // Extras are key=value words; a value may be quoted with " or '.
     public static void Run(string line)
     {
         Log.Info("Device", line);
         var words = line.Split(' ');
         var extras = Regex.Matches(line, @"(\w+)=(?:""([^""]*)""|'([^']*)'|(\S*))").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value + m.Groups[3].Value + m.Groups[4].Value);
-        Looper.MainLooper.Run(() => Do(words[0], words.ElementAtOrDefault(1), words.ElementAtOrDefault(2), extras));
+        Action command = words[0] switch
+        {
+            "signin" => () => Session.IsAuthorized = true,
+            "start" => () => Start(words[1], extras),
+            "push" => () => GcmClient.Deliver(Application.Context, extras),
+            "network" => () => Network(words[1] == "on"),
+            "location" => () => LocationManager.Last = new Location { Latitude = double.Parse(words[1]), Longitude = double.Parse(words[2]) },
+            "back" => () => Activity.Top?.OnBackPressed(),
+            "up" => () => (Activity.Top as AppCompatActivity)?.OnSupportNavigateUp(),
+            "tap" => () => NotificationManager.Last?.Intent.Send(),
+            "click" => () => Activity.Top.Views[words[1]].PerformClick(),
+            _ => throw new ArgumentException("unknown command: " + line)
+        };
+        Looper.MainLooper.Run(command);
     }
 
-    // Clears what the device keeps between runs: screens, receivers, network, location, sign-in, GCM.
+    static void Start(string activity, Dictionary<string, string> extras)
+    {
+        var intent = new Intent(null, Application.App.GetTypes().First(t => t.Name == activity));
+        foreach (var pair in extras)
+            intent.PutExtra(pair.Key, int.TryParse(pair.Value, out var i) ? i : bool.TryParse(pair.Value, out var b) ? b : pair.Value);
+        Application.Context.StartActivity(intent);
+    }
+
+    static void Network(bool on)
+    {
+        ConnectivityManager.Online = on;
+        Application.Context.SendBroadcast(new Intent(ConnectivityManager.ConnectivityAction));
+    }
+
+    // Clears what the device keeps between runs.
     public static void Reset()
     {
         Activity.Stack.Clear();
@@ -28,46 +55,5 @@ public static class Device
         LocationManager.Last = null;
         Session.IsAuthorized = false;
         GcmClient.Reset();
-    }
-
-    static void Do(string command, string arg1, string arg2, Dictionary<string, string> extras)
-    {
-        var context = Application.Context;
-        switch (command)
-        {
-            case "signin":
-                Session.IsAuthorized = true;
-                break;
-            case "start":
-                var intent = new Intent(context, Application.App.GetTypes().First(t => t.Name == arg1));
-                foreach (var pair in extras)
-                    intent.PutExtra(pair.Key, int.TryParse(pair.Value, out var i) ? i : bool.TryParse(pair.Value, out var b) ? b : pair.Value);
-                context.StartActivity(intent);
-                break;
-            case "push":
-                GcmClient.Deliver(context, extras);
-                break;
-            case "network":
-                ConnectivityManager.Online = arg1 == "on";
-                context.SendBroadcast(new Intent(ConnectivityManager.ConnectivityAction));
-                break;
-            case "location":
-                LocationManager.Last = new Location { Latitude = double.Parse(arg1, CultureInfo.InvariantCulture), Longitude = double.Parse(arg2, CultureInfo.InvariantCulture) };
-                break;
-            case "back":
-                Activity.Top?.OnBackPressed();
-                break;
-            case "up":
-                (Activity.Top as AppCompatActivity)?.OnSupportNavigateUp();
-                break;
-            case "tap":
-                NotificationManager.Last?.Intent.Send();
-                break;
-            case "click":
-                Activity.Top.Views[arg1].PerformClick();
-                break;
-            default:
-                throw new ArgumentException("unknown command: " + command);
-        }
     }
 }

@@ -3,11 +3,11 @@ using Android;
 
 namespace Gcm.Client;
 
-public abstract class GcmServiceBase : IntentService
+public abstract class GcmServiceBase : Context
 {
     protected string[] SenderIds;
 
-    protected override void OnHandleIntent(Intent intent)
+    internal void Handle(Intent intent)
     {
         if (intent.Action == GcmClient.ActionRegistration)
             OnRegistered(Application.Context, intent.GetStringExtra("registration_id"));
@@ -32,9 +32,7 @@ public static class GcmClient
     static string registrationId = "";
     static bool registeredOnServer;
 
-    public static void CheckDevice(Context context)
-    {
-    }
+    public static void CheckDevice(Context context) { }
 
     public static void CheckManifest(Context context)
     {

@@ -1,5 +1,4 @@
-// Stand-ins for the outside services: the notification hub (WindowsAzure.Messaging), ShortcutBadger, the
-// analytics service and the secure container's sign-in (the host's signin plays it). Each logs what it is asked.
+// Stand-ins for the Azure notification hub, ShortcutBadger, the analytics service and the secure container's sign-in.
 namespace WindowsAzure.Messaging
 {
     public class NotificationHub
@@ -8,8 +7,7 @@ namespace WindowsAzure.Messaging
 
         public NotificationHub(string notificationHubPath, string connectionString, Context context)
         {
-            var keys = connectionString.Split(';').Select(part => part.Split('=')[0]).ToList();
-            if (!keys.Contains("Endpoint") || !keys.Contains("SharedAccessKey"))
+            if (!connectionString.Contains("Endpoint=") || !connectionString.Contains("SharedAccessKey="))
                 throw new ArgumentException("connection string without Endpoint or SharedAccessKey");
             path = notificationHubPath;
         }

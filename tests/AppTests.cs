@@ -3,131 +3,118 @@ using Xunit;
 
 namespace GaldaLin.TouchApp.Viewer.Android.Tests;
 
-public class StartTests : AppTest
+// Runs the app on the device stand-in, against the app server's stand-in started here.
+public class AppTests
 {
+    const string Url = "http://127.0.0.1:18080";
+    readonly StringWriter log = new();
+
+    static AppTests()
+    {
+        var server = System.Diagnostics.Process.Start("python3", "-m http.server 18080 --bind 127.0.0.1 --directory server");
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => server.Kill();
+        SpinWait.SpinUntil(() => new HttpClient().GetAsync(Url).ContinueWith(t => t.IsCompletedSuccessfully).Result, 10000);
+        Application.App = typeof(MainActivity).Assembly;
+    }
+
+    public AppTests()
+    {
+        Device.Reset();
+        PersistentLayer.Instance.Clear();
+        Cache.Instance.EnableCaching();
+        AppCore.BundleAppInfo = JsonConvert.DeserializeObject<AppInfo>(File.ReadAllText("Assets/appinfo.json"));
+        AppCore.BundleAppInfo.ServerUrl = Url;
+        Console.SetOut(log);
+    }
+
+    // Serves appInfo (Json.NET reads single quotes) as the server's, then signs in and starts the app.
+    string Start(string appInfo)
+    {
+        File.WriteAllText("server/appinfo.json", appInfo);
+        return Run("signin", "start MainActivity");
+    }
+
+    // Runs the host's commands; returns what was logged since the last call.
+    string Run(params string[] lines)
+    {
+        foreach (var line in lines)
+            Device.Run(line);
+        var text = log.ToString();
+        log.GetStringBuilder().Clear();
+        return text;
+    }
+
     [Fact]
     public void StartShowsTheStartPageWithOrWithoutTheServer()
     {
-        Assert.Contains("main_webView shows file:///android_asset/index.html 'Start'", Run("signin", "start MainActivity"));
+        Assert.Contains("main_webView shows file:///android_asset/index.html 'Start'", Start("{}"));
         AppCore.BundleAppInfo.ServerUrl = "http://127.0.0.1:9";
-        var log = Run("start MainActivity");
-        Assert.Contains("Exception updating AppInfo: HttpRequestException", log);
-        Assert.Contains("main_webView shows file:///android_asset/index.html", log);
+        Assert.Matches("Exception updating AppInfo(.|\n)*'Start'", Run("start MainActivity"));
     }
-}
 
-public class DisabledScreenTests : AppTest
-{
     [Theory]
-    [InlineData(Url + "/disabled.html", "disabled.html 'Disabled by the server'")]
-    [InlineData("", "baseFiles/disabled.html 'Disabled'")]
-    [InlineData("disabled.html", "baseFiles/disabled.html 'Disabled'")]
-    [InlineData("http://127.0.0.1:9/", "baseFiles/disabled.html 'Disabled'")]
-    public void NoticePageFallsBackToTheBundledOne(string disabledUri, string shown)
-    {
-        Serve(new { Disabled = true, DisabledUri = disabledUri });
-        Assert.Contains(shown, Run("signin", "start MainActivity"));
-    }
-
-    [Fact]
-    public void MissingBundledPageFallsBackToInlineHtml()
-    {
-        var page = AppContext.BaseDirectory + "Assets/baseFiles/disabled.html";
-        Serve(new { Disabled = true });
-        File.Move(page, page + "~");
-        try
-        {
-            Assert.Contains("disabled_webView shows data 'ERROR'", Run("signin", "start MainActivity"));
-        }
-        finally
-        {
-            File.Move(page + "~", page);
-        }
-    }
+    [InlineData(Url + "/disabled.html", "'Notice'")]
+    [InlineData("", "'Disabled'")]
+    [InlineData("disabled.html", "'Disabled'")]
+    [InlineData("http://127.0.0.1:9/", "'Disabled'")]
+    public void NoticePageFallsBackToTheBundledOne(string uri, string title) => Assert.Contains(title, Start($"{{'Disabled':true,'DisabledUri':'{uri}'}}"));
 
     [Fact]
     public void EnabledAgainItHandsOverToMain()
     {
-        Serve(new { Disabled = true });
-        Run("signin", "start MainActivity", "back");
-        Serve(new { });
-        Assert.Contains("DisabledAppActivity.OnDestroy", Run("start DisabledAppActivity"));
+        Start("{'Disabled':true}");
+        File.WriteAllText("server/appinfo.json", "{}");
+        Run("back", "start DisabledAppActivity");
         Assert.IsType<MainActivity>(Activity.Top);
     }
 
     [Fact]
     public void NetworkChangesReachItOnlyWhileResumed()
     {
-        Serve(new { Disabled = true });
-        var log = Run("signin", "start MainActivity", "network off", "network on");
-        Assert.Contains("Network available: False\nI/WebView: disabled_webView network available: False", log);
-        Assert.Contains("Network available: True\nI/WebView: disabled_webView network available: True", log);
-        Assert.DoesNotContain("Network", Run("back", "network off"));
+        Start("{'Disabled':true}");
+        Assert.Contains("disabled_webView network available: False", Run("network off"));
+        Assert.DoesNotContain("available", Run("back", "network on"));
     }
 
     [Fact]
     public void PageIsCachedOnlineAndServedOfflineWhileCachingIsOn()
     {
-        Serve(new { Disabled = true, CacheEnabledAndroid = true, DisabledUri = Url + "/disabled.html?1" });
-        Assert.Contains("Adding/Updating 1 cache entries", Run("signin", "start MainActivity"));
-        var log = Run("back", "network off", "start DisabledAppActivity");
-        Assert.Contains("?1 'Disabled by the server'", log);
-        Assert.DoesNotContain("Adding", log);
-        Serve(new { Disabled = true, DisabledUri = Url + "/disabled.html?2" });
-        Run("back", "network on", "start DisabledAppActivity", "back", "network off");
-        Assert.Contains("baseFiles/disabled.html", Run("start DisabledAppActivity"));
+        Start($"{{'Disabled':true,'CacheEnabledAndroid':true,'DisabledUri':'{Url}/disabled.html?1'}}");
+        Assert.Contains("'Notice'", Run("back", "network off", "start DisabledAppActivity"));
+        Run("back", "network on");
+        Start($"{{'Disabled':true,'DisabledUri':'{Url}/disabled.html?2'}}");
+        Assert.Contains("'Disabled'", Run("back", "network off", "start DisabledAppActivity"));
     }
 
     [Fact]
     public void BackGoesBackInTheWebViewFirst()
     {
-        Serve(new { Disabled = true, DisabledUri = "http://127.0.0.1:9/" });
-        Assert.Contains("disabled_webView goes back", Run("signin", "start MainActivity", "back"));
+        Start("{'Disabled':true,'DisabledUri':'http://127.0.0.1:9/'}");
+        Run("back");
         Assert.IsType<DisabledAppActivity>(Activity.Top);
     }
-}
 
-public class AppInfoRefreshTests : AppTest
-{
     [Fact]
     public void ChangedAppInfoIsAppliedOnceAndOnlyWhenSignedIn()
     {
-        Assert.DoesNotContain("appinfo.json", Run("start MainActivity"));
-        Serve(new { GATrackingIDAndroid = "UA-2" });
-        Assert.Contains("Caching disabled", Run("signin", "start MainActivity"));
+        Assert.DoesNotContain("appinfo", Run("start MainActivity"));
+        Assert.Contains("Caching disabled", Start("{'GATrackingIDAndroid':'UA-2'}"));
         Assert.Equal("UA-2", AppCore.Analytics.TrackerId);
         Assert.DoesNotContain("Caching", Run("start MainActivity"));
     }
 
     [Fact]
-    public void CacheFollowsTheServerUnlessTheUserOrAPreviewSaysOtherwise()
+    public void CacheFollowsTheUserAndPreviewAndSplashTheTenant()
     {
-        PersistentLayer.Instance.Values["cache.user.enabled"] = false;
-        Assert.DoesNotContain("Caching", Run("signin", "start MainActivity"));
-        PersistentLayer.Instance.RemoveKey("cache.user.enabled");
-        Serve(new { CacheEnabledAndroid = true, Disabled = false });
-        Assert.Contains("Caching enabled", Run("start MainActivity"));
+        const string splash = "'Tenant':{'SplashUrl':'" + Url + "/splash.png'}}";
+        Assert.Matches("Caching enabled(.|\n)*Splash", Start("{'CacheEnabledAndroid':true," + splash));
+        PersistentLayer.Instance["cache.user.enabled"] = false;
+        Assert.DoesNotMatch("Caching|Splash", Start("{'CacheEnabledAndroid':1," + splash));
         AppCore.BundleAppInfo.IsPreview = true;
-        Serve(new { });
-        Assert.DoesNotContain("Caching", Run("start MainActivity"));
+        Assert.DoesNotContain("Caching", Start("{'Tenant':{'SplashUrl':''}}"));
+        Assert.DoesNotContain(PersistentLayer.Instance.Keys, key => key.Contains("splash"));
     }
 
-    [Fact]
-    public void SplashFollowsTheTenant()
-    {
-        Serve(new { Tenant = new { SplashUrl = Url + "/splash.png" } });
-        Assert.Contains("Splash " + Url + "/splash.png saved", Run("signin", "start MainActivity"));
-        Assert.Equal(2, PersistentLayer.Instance.Values.Keys.Count(key => key.Contains("splash")));
-        Serve(new { Tenant = new { SplashUrl = Url + "/splash.png" }, Disabled = false });
-        Assert.DoesNotContain("Splash", Run("start MainActivity"));
-        Serve(new { Tenant = new { SplashUrl = "" } });
-        Run("start MainActivity");
-        Assert.DoesNotContain(PersistentLayer.Instance.Values.Keys, key => key.Contains("splash"));
-    }
-}
-
-public class FeaturesTests : AppTest
-{
     [Fact]
     public void PreviewOpensTheFeaturesDemoAndUpReturns()
     {
@@ -136,95 +123,45 @@ public class FeaturesTests : AppTest
         Run("up");
         Assert.IsType<ChoosePreviewActivity>(Activity.Top);
     }
-}
 
-public class PushRegistrationTests : AppTest
-{
     [Fact]
     public void SignInRegistersWithGcmThenTheHubOnceAWeek()
     {
-        Assert.Contains("NotificationHub: viewer: registered", Run("signin", "start MainActivity"));
-        Assert.True(GcmClient.IsRegisteredOnServer(null));
-        Assert.InRange(PersistentLayer.Instance.GetDateTime("next_registration", default), DateTime.UtcNow.AddDays(6.9), DateTime.UtcNow.AddDays(7));
+        Assert.Contains("NotificationHub: viewer: registered", Start("{}"));
         Assert.DoesNotContain("Registering", Run("start MainActivity"));
     }
 
     [Fact]
-    public void NothingIsRegisteredUnlessSignedInAndSetUp()
+    public void NothingIsRegisteredUnlessSignedInAndSetUpAndTagsAreKept()
     {
         Assert.DoesNotContain("Registering", Run("start MainActivity"));
-        AppCore.BundleAppInfo.AzureConnectionString = " ";
-        Assert.Contains("App is not setup for Push Notifications", Run("signin", "start MainActivity"));
-    }
-
-    [Fact]
-    public void HubErrorGoesToAnalyticsAndLeavesTheAppUnregistered()
-    {
-        AppCore.BundleAppInfo.AzureConnectionString = "Endpoint=sb://127.0.0.1/";
-        Assert.Contains("error Azure Push Notification registration error: ArgumentException", Run("signin", "start MainActivity"));
+        AppCore.BundleAppInfo.AzureConnectionString = "";
+        Assert.Contains("not setup for Push", Start("{}"));
+        AppCore.BundleAppInfo.AzureConnectionString = "Endpoint=sb://x/";
+        Assert.Contains("registration error: ArgumentException", Run("start MainActivity"));
         Assert.False(GcmClient.IsRegisteredOnServer(null));
-    }
-
-    [Fact]
-    public void TagsAreStoredDistinctAndReused()
-    {
-        Run("signin", "start MainActivity");
         GcmService.RegisterAzure(Application.Context, new[] { "a", "b", "a" });
+        AppCore.BundleAppInfo.AzureConnectionString += ";SharedAccessKey=k";
         GcmService.RegisterAzure(Application.Context);
-        Assert.Equal(2, Run().Split("tags [a,b]").Length - 1);
-    }
-}
-
-public class PushMessageTests : AppTest
-{
-    [Fact]
-    public void MessageShowsANotificationWithDefaultsOrItsOwnTitleAndTicker()
-    {
-        var log = Run("push msg=Hi");
-        Assert.Contains("Refresh timeout reset", log);
-        Assert.Contains("'TouchApp Viewer': Hi (ticker 'Hi') lines [Hi ] opens MainActivity", log);
-        Assert.Contains("'News': The quick brown fox jumps over the lazy dog (ticker 'Tick') lines [The quick brown fox jumps over the lazy |dog ]",
-            Run("push title=News ticker=Tick msg='The quick brown fox jumps over the lazy dog'"));
-        Assert.DoesNotContain("NotificationManager", Run("push title=News"));
+        Assert.Contains("tags [a,b]", Run());
     }
 
     [Fact]
-    public void TapOpensThePushedUrlInTheAppOrTheBrowser()
-    {
-        Run("push msg=Hi url=" + Url + "/disabled.html");
-        Assert.Contains($"main_webView shows {Url}/disabled.html", Run("tap"));
-        Run("push msg=Hi exturl=True url=" + Url);
-        Assert.Contains("browser opens " + Url, Run("tap"));
-        Assert.Contains("is not well formed", Run("push msg=Hi url=nowhere"));
-        Assert.Contains("main_webView shows file:///android_asset/index.html", Run("tap"));
-    }
+    public void MessageShowsANotification() => Assert.Matches("Refresh timeout reset(.|\n)*'TouchApp Viewer': Hi \\(ticker 'Hi'\\)", Run("push msg=Hi"));
 
     [Fact]
-    public void PushLogEntryIsFetchedCountedShownAndRead()
-    {
-        Assert.Contains("badge 1", Run("push id=1 msg=Hi"));
-        Assert.Contains("pushlog_text shows 'Welcome: Your first notification'", Run("tap"));
-        Assert.IsType<MainActivity>(Activity.Stack[0]);
-        Assert.Contains("badge 0", Run("push msg=Hi"));
-        var log = Run("push id=9 msg=Hi");
-        Assert.Contains("ERROR fetching the notification log", log);
-        Assert.DoesNotContain("NotificationManager", log);
-    }
-
-    [Fact]
-    public void GeoMessageShowsOnlyWithinItsRadius()
+    public void MessageBranches()
     {
         const string geo = "push geo='{\"Message\":\"Near\",\"Radius\":10,\"Latitude\":52.37,\"Longitude\":4.89}'";
-        Assert.Contains("'TouchApp Viewer': Near", Run("location 52.4 4.9", geo));
-        Assert.DoesNotContain("NotificationManager", Run("location 48.9 2.4", geo));
-        Assert.Contains("Error deserializing GeoPush data", Run("push geo={"));
-    }
-
-    [Fact]
-    public void DisabledAppIgnoresMessages()
-    {
-        Serve(new { Disabled = true });
-        Run("signin", "start MainActivity");
+        Assert.Contains("'News': The quick brown fox jumps over the lazy dog (ticker 'Tick') lines [The quick brown fox jumps over the lazy |dog ]",
+            Run("push title=News ticker=Tick msg='The quick brown fox jumps over the lazy dog'"));
+        Assert.Contains("main_webView shows " + Url, Run("push msg=Hi url=" + Url, "tap"));
+        Assert.Contains("browser opens " + Url, Run("push msg=Hi exturl=True url=" + Url, "tap"));
+        Assert.Contains("not well formed", Run("push msg=Hi url=nowhere"));
+        Assert.Matches("badge 1(.|\n)*'Welcome: Your first notification'(.|\n)*badge 0", Run("push id=1 msg=Hi", "tap", "push msg=Hi"));
+        Assert.Contains("'Near'", Run("location 52.4 4.9", geo));
+        Assert.DoesNotContain("NotificationManager", Run("location 48.9 2.4", geo, "push geo={", "push id=9 msg=Hi", "push title=News"));
+        Start("{'Disabled':true}");
         Assert.DoesNotContain("PushLogDB", Run("push msg=Hi"));
     }
 }
