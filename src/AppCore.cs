@@ -9,12 +9,11 @@ public static class AppCore
     internal static readonly HttpClient Http = new();
 
     public static AppInfo BundleAppInfo { get; internal set; } = JsonConvert.DeserializeObject<AppInfo>(new StreamReader(Application.Context.Assets.Open("appinfo.json")).ReadToEnd());
-    // The server's copy, once one is stored.
     public static AppInfo CurrentAppInfo => JsonConvert.DeserializeObject<AppInfo>(PersistentLayer.Instance.GetString(KEY_APPINFO, "null")) ?? BundleAppInfo;
     public static bool IsDisabled => CurrentAppInfo.Disabled;
     public static bool IsPreviewApp => BundleAppInfo.IsPreview;
     public static bool IsMulti => BundleAppInfo.IsMulti;
-    public static Tracker Analytics { get; } = new Tracker { TrackerId = CurrentAppInfo.GATrackingIDAndroid };
+    public static Tracker Analytics { get; } = new() { TrackerId = CurrentAppInfo.GATrackingIDAndroid };
     public static TenantDB TenantDB { get; } = new();
     public static PushLogDB PushLogDB { get; } = new();
 }
@@ -38,4 +37,65 @@ public static class AppInfoCache
 public static class GDHelper
 {
     public static bool IsAuthorized => Session.IsAuthorized;
+}
+
+public class TenantDB
+{
+    private const string TAG = "TenantDB";
+
+    public Tenant CurrentTenant => AppCore.CurrentAppInfo.Tenant;
+
+    public async void ScheduleDownloadSplash(Tenant tenant)
+    {
+        try
+        {
+            byte[] data = await AppCore.Http.GetByteArrayAsync(tenant.SplashUrl);
+            string path = Path.Combine(Application.Context.FilesDir.AbsolutePath, "tenant_splash" + Path.GetExtension(tenant.SplashUrl));
+            await File.WriteAllBytesAsync(path, data);
+            PersistentLayer.Instance.Edit().PutString("current_splash_url", tenant.SplashUrl).PutString("tenant_splash_Location", path).Commit();
+            TraceLog.Info(TAG, "Splash {0} saved to {1}", tenant.SplashUrl, path);
+        }
+        catch (Exception ex)
+        {
+            TraceLog.Error(TAG, "Exception downloading the splash: {0} - {1}", ex.GetType().Name, ex.Message);
+        }
+    }
+}
+
+public class PushLogDB
+{
+    private const string TAG = "PushLogDB";
+    private readonly ConcurrentDictionary<int, PushLog> logs = new();
+
+    public DateTime NextRefresh;
+
+    public void ResetRefreshTimeout()
+    {
+        NextRefresh = DateTime.MinValue;
+        TraceLog.Verbose(TAG, "Refresh timeout reset");
+    }
+
+    public async Task FetchLogAsync(int id)
+    {
+        var log = JsonConvert.DeserializeObject<PushLog>(await AppCore.Http.GetStringAsync($"{AppCore.BundleAppInfo.ServerUrl}/pushlog/{id}.json"));
+        log.IsNew = true;
+        logs[id] = log;
+    }
+
+    public int GetNewLogCount() => logs.Values.Count(log => log.IsNew);
+
+    public PushLog ReadLog(int id)
+    {
+        var log = logs[id];
+        log.IsNew = false;
+        return log;
+    }
+}
+
+public class PushLog
+{
+    public string Title;
+    public string Message;
+    [JsonIgnore]
+    public bool IsNew;
 }

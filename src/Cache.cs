@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 namespace GaldaLin.TouchApp.Viewer.Android;
 
 public class Cache

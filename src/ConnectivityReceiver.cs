@@ -31,6 +31,6 @@ public class ConnectivityReceiver : BroadcastReceiver
         listener.ConnectivityChanged(isAvailable);
     }
 
-    public void RegisterSelf(Context context) => context.RegisterReceiver(this, new IntentFilter(ConnectivityManager.ConnectivityAction));
+    public void RegisterSelf(Context context) => context.RegisterReceiver(this, new(ConnectivityManager.ConnectivityAction));
     public void UnregisterSelf(Context context) => context.UnregisterReceiver(this);
 }

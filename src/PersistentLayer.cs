@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 namespace GaldaLin.TouchApp.Viewer.Android;
 
 // Kept in memory: each edit is written at once, and Commit has nothing left to do.

@@ -1,4 +1,4 @@
-// Stand-in for the Android platform, part 4: the activity stack, services, notifications.
+// Stand-in for Android, part 4: activities and notifications.
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Android.Graphics;
@@ -21,7 +21,7 @@ public class ServiceAttribute : Attribute
 public class IntentFilterAttribute : Attribute
 {
     public IntentFilterAttribute(string[] actions) => Actions = actions;
-    public string[] Actions { get; }
+    public string[] Actions;
 }
 
 public class Application : Context
@@ -53,9 +53,6 @@ public class Activity : Context
             Log.Info(TAG, $"browser opens {intent.Data}");
             return;
         }
-        if (intent.Flags.HasFlag(ActivityFlags.ClearTop))
-            while (Stack.Any(a => a.GetType() == intent.Component))
-                Top.Finish();
         var activity = (Activity)Activator.CreateInstance(intent.Component);
         activity.Intent = intent;
         Top?.OnPause();

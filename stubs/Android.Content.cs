@@ -1,6 +1,5 @@
-// Stand-in for the Android platform, part 2: contexts, intents, broadcasts, resources.
+// Stand-in for Android, part 2: contexts, intents, broadcasts.
 using System.Reflection;
-using System.Text.RegularExpressions;
 
 namespace Android.Content;
 
@@ -20,7 +19,7 @@ public class Context
 
     public Resources Resources { get; } = new();
     public AssetManager Assets { get; } = new();
-    public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Application.Path("files")).FullName);
+    public Java.IO.File FilesDir => new(Directory.CreateDirectory(Application.Path("files")).FullName);
     public string GetString(int resId) => Regex.Match(File.ReadAllText(Application.Path("Resources/values/Strings.xml")), $"\"{Application.ResourceName("String", resId)}\">(.*)<").Groups[1].Value;
     public void StartActivity(Type type) => StartActivity(new Intent(this, type));
     public void StartActivity(Intent intent) => Activity.Launch(intent);

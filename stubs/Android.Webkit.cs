@@ -1,5 +1,4 @@
-// Stand-in for the Android platform, part 3: WebView, which logs what it shows.
-using System.Text.RegularExpressions;
+// Stand-in for Android, part 3: WebView, logging what it shows.
 
 namespace Android.Webkit;
 
@@ -39,7 +38,7 @@ public class WebView : Android.Views.View
     WebViewClient client = new();
 
     public WebSettings Settings { get; } = new();
-    public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
+    public void SetWebViewClient(WebViewClient client) => this.client = client ?? new();
     public void SetNetworkAvailable(bool networkUp) => Log.Info(TAG, $"{Id} network available: {networkUp}");
     public void OnResume() { }
     public void OnPause() { }
@@ -57,7 +56,6 @@ public class WebView : Android.Views.View
     public void GoBack()
     {
         history.RemoveAt(history.Count - 1);
-        Log.Info(TAG, Id + " goes back");
         Load(history.Last());
     }
 

@@ -1,5 +1,4 @@
-// Stand-in for the Android platform, part 1: the small namespaces that the app imports.
-using System.Collections.Concurrent;
+// Stand-in for Android, part 1: the small namespaces.
 
 namespace Java.Lang
 {
@@ -59,7 +58,7 @@ namespace Android.OS
         public string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) ? v as string : defaultValue;
     }
 
-    // The main thread: runs what is posted to it until the app's async void work has ended.
+    // The main thread: runs what is posted until the app's async void work has ended.
     public class Looper : SynchronizationContext
     {
         public static readonly Looper MainLooper = new();
@@ -183,10 +182,7 @@ namespace Android.Widget
 {
     public class TextView : View
     {
-        public string Text
-        {
-            set => Log.Info("View", $"{Id} shows '{value}'");
-        }
+        public string Text { set => Log.Info("View", $"{Id} shows '{value}'"); }
     }
 
     public class Button : TextView
@@ -222,14 +218,15 @@ namespace Android.Support.V7.App
         public ActionBar SupportActionBar { get; private set; }
         public void SetSupportActionBar(Widget.Toolbar toolbar) => SupportActionBar = new();
 
-        // Up starts the [Activity]'s ParentActivity with CLEAR_TOP and finishes this one.
+        // Up finishes this one and returns to its [Activity]'s ParentActivity.
         public virtual bool OnSupportNavigateUp()
         {
             var parent = Parent(GetType());
             if (parent == null || SupportActionBar?.HomeAsUp != true)
                 return false;
-            StartActivity(new Intent(this, parent).AddFlags(ActivityFlags.ClearTop));
             Finish();
+            if (Top?.GetType() != parent)
+                StartActivity(parent);
             return true;
         }
     }

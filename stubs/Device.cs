@@ -1,5 +1,4 @@
 // Stand-in for the device's shell: the host's commands, one a line, each run on the app's main thread.
-using System.Text.RegularExpressions;
 using Android.Locations;
 using Android.Support.V7.App;
 using Gcm.Client;
@@ -26,7 +25,7 @@ public static class Device
             "up" => () => (Activity.Top as AppCompatActivity)?.OnSupportNavigateUp(),
             "tap" => () => NotificationManager.Last?.Intent.Send(),
             "click" => () => Activity.Top.Views[words[1]].PerformClick(),
-            _ => throw new ArgumentException("unknown command: " + line)
+            _ => throw new ArgumentException(line)
         };
         Looper.MainLooper.Run(command);
     }
@@ -50,10 +49,7 @@ public static class Device
     {
         Activity.Stack.Clear();
         Context.Receivers.Clear();
-        NotificationManager.Last = null;
         ConnectivityManager.Online = true;
-        LocationManager.Last = null;
         Session.IsAuthorized = false;
-        GcmClient.Reset();
     }
 }

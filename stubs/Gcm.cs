@@ -1,4 +1,4 @@
-// Stand-in for Gcm.Client and Google's GCM service: issues registration ids and delivers messages here.
+// Stand-in for Gcm.Client and Google's GCM service, which issues ids and delivers messages.
 using Android;
 
 namespace Gcm.Client;
@@ -43,7 +43,6 @@ public static class GcmClient
     public static void Register(Context context, params string[] senderIds)
     {
         registrationId = Guid.NewGuid().ToString("N");
-        Log.Info("GCM", $"sender {senderIds[0]} registered this device as {registrationId}");
         context.SendBroadcast(new Intent(ActionRegistration).PutExtra("registration_id", registrationId));
     }
 
@@ -59,6 +58,4 @@ public static class GcmClient
             intent.PutExtra(pair.Key, pair.Value);
         context.SendBroadcast(intent);
     }
-
-    internal static void Reset() => (registrationId, registeredOnServer) = ("", false);
 }

@@ -8,7 +8,7 @@ namespace WindowsAzure.Messaging
         public NotificationHub(string notificationHubPath, string connectionString, Context context)
         {
             if (!connectionString.Contains("Endpoint=") || !connectionString.Contains("SharedAccessKey="))
-                throw new ArgumentException("connection string without Endpoint or SharedAccessKey");
+                throw new ArgumentException("bad connection string");
             path = notificationHubPath;
         }
 
@@ -28,7 +28,7 @@ namespace Analytics
 {
     public class Tracker
     {
-        public string TrackerId { get; set; }
+        public string TrackerId;
         public void SendScreenView(string screenName) => Hit("screen " + screenName);
         public void SendEvent(string category, string action, string label) => Hit($"event {category}/{action}/{label}");
         public void SendError(string description, bool fatal) => Hit("error " + description);

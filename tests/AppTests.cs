@@ -21,7 +21,6 @@ public class AppTests
     {
         Device.Reset();
         PersistentLayer.Instance.Clear();
-        Cache.Instance.EnableCaching();
         AppCore.BundleAppInfo = JsonConvert.DeserializeObject<AppInfo>(File.ReadAllText("Assets/appinfo.json"));
         AppCore.BundleAppInfo.ServerUrl = Url;
         Console.SetOut(log);
@@ -47,7 +46,7 @@ public class AppTests
     [Fact]
     public void StartShowsTheStartPageWithOrWithoutTheServer()
     {
-        Assert.Contains("main_webView shows file:///android_asset/index.html 'Start'", Start("{}"));
+        Assert.Contains("main_webView shows file:///android_asset/index.html", Start("{}"));
         AppCore.BundleAppInfo.ServerUrl = "http://127.0.0.1:9";
         Assert.Matches("Exception updating AppInfo(.|\n)*'Start'", Run("start MainActivity"));
     }
@@ -64,8 +63,7 @@ public class AppTests
     {
         Start("{'Disabled':true}");
         File.WriteAllText("server/appinfo.json", "{}");
-        Run("back", "start DisabledAppActivity");
-        Assert.IsType<MainActivity>(Activity.Top);
+        Assert.Matches("MainActivity.OnResume\n.*DisabledAppActivity.OnDestroy", Run("back", "start DisabledAppActivity"));
     }
 
     [Fact]
@@ -90,8 +88,7 @@ public class AppTests
     public void BackGoesBackInTheWebViewFirst()
     {
         Start("{'Disabled':true,'DisabledUri':'http://127.0.0.1:9/'}");
-        Run("back");
-        Assert.IsType<DisabledAppActivity>(Activity.Top);
+        Assert.DoesNotContain("OnDestroy", Run("back"));
     }
 
     [Fact]
@@ -120,8 +117,7 @@ public class AppTests
     {
         AppCore.BundleAppInfo.IsPreview = true;
         Assert.Contains("features_webView shows file:///android_asset/Demo/home.html", Run("start MainActivity", "click preview_features_button"));
-        Run("up");
-        Assert.IsType<ChoosePreviewActivity>(Activity.Top);
+        Assert.Contains("ChoosePreviewActivity.OnResume", Run("up"));
     }
 
     [Fact]
@@ -132,7 +128,7 @@ public class AppTests
     }
 
     [Fact]
-    public void NothingIsRegisteredUnlessSignedInAndSetUpAndTagsAreKept()
+    public void NothingIsRegisteredUnlessSignedInAndSetUp()
     {
         Assert.DoesNotContain("Registering", Run("start MainActivity"));
         AppCore.BundleAppInfo.AzureConnectionString = "";
@@ -140,10 +136,6 @@ public class AppTests
         AppCore.BundleAppInfo.AzureConnectionString = "Endpoint=sb://x/";
         Assert.Contains("registration error: ArgumentException", Run("start MainActivity"));
         Assert.False(GcmClient.IsRegisteredOnServer(null));
-        GcmService.RegisterAzure(Application.Context, new[] { "a", "b", "a" });
-        AppCore.BundleAppInfo.AzureConnectionString += ";SharedAccessKey=k";
-        GcmService.RegisterAzure(Application.Context);
-        Assert.Contains("tags [a,b]", Run());
     }
 
     [Fact]

@@ -1,14 +1,14 @@
 // Written by hand as the Android build would generate it from Resources/.
 namespace GaldaLin.TouchApp.Viewer.Android
 {
-    public partial class Resource
+    public class Resource
     {
-        public partial class Drawable
+        public class Drawable
         {
             public const int icon = 0x7f020000;
         }
 
-        public partial class Id
+        public class Id
         {
             public const int disabled_webView = 0x7f050000;
             public const int features_toolbar = 0x7f050001;
@@ -18,7 +18,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             public const int pushlog_text = 0x7f050005;
         }
 
-        public partial class Layout
+        public class Layout
         {
             public const int ChoosePreview = 0x7f030000;
             public const int Disabled = 0x7f030001;
@@ -27,7 +27,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             public const int PushLogDetails = 0x7f030004;
         }
 
-        public partial class String
+        public class String
         {
             public const int app_name = 0x7f040000;
         }
