@@ -210,7 +210,7 @@ namespace Android.Support.V7.App
     public class ActionBar
     {
         internal bool HomeAsUp;
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => Log.Info("ActionBar", $"home as up: {HomeAsUp = showHomeAsUp}");
     }
 
     public class AppCompatActivity : Activity
