@@ -10,9 +10,9 @@ public abstract class GcmServiceBase : Context
     internal void Handle(Intent intent)
     {
         if (intent.Action == GcmClient.ActionRegistration)
-            OnRegistered(Application.Context, intent.GetStringExtra("registration_id"));
+            OnRegistered(this, intent.GetStringExtra("registration_id"));
         else
-            OnMessage(Application.Context, intent);
+            OnMessage(this, intent);
     }
 
     protected abstract void OnMessage(Context context, Intent intent);
