@@ -1,4 +1,4 @@
-// The Android host's part: one command a line from standard input, as from a device's shell.
+// The Android host: one command a line from standard input, as from a device's shell.
 using Android.App;
 
 Application.App = typeof(GaldaLin.TouchApp.Viewer.Android.MainActivity).Assembly;

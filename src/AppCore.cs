@@ -94,8 +94,6 @@ public class PushLogDB
 
 public class PushLog
 {
-    public string Title;
-    public string Message;
-    [JsonIgnore]
+    public string Title, Message;
     public bool IsNew;
 }

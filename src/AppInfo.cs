@@ -23,9 +23,7 @@ public class Tenant
 public class GeoPushData
 {
     public string Message;
-    public double Radius;
-    public double Latitude;
-    public double Longitude;
+    public double Radius, Latitude, Longitude;
 
     public static GeoPushData FromJson(string json) => JsonConvert.DeserializeObject<GeoPushData>(json);
 }

@@ -1,6 +1,6 @@
 namespace GaldaLin.TouchApp.Viewer.Android;
 
-// Kept in memory: each edit is written at once, and Commit has nothing left to do.
+// Kept in memory; edits are written at once, so Commit has nothing to do.
 public class PersistentLayer : ConcurrentDictionary<string, object>
 {
     public static PersistentLayer Instance { get; } = new();

@@ -45,7 +45,7 @@ public class Activity : Context
 
     public Intent Intent { get; private set; }
 
-    // An intent that names no activity goes to the browser (ACTION_VIEW).
+    // An intent without an activity is the browser's (ACTION_VIEW).
     internal static void Launch(Intent intent)
     {
         if (intent.Component == null)
@@ -88,7 +88,7 @@ public class Activity : Context
 
     public void SetContentView(int layoutResID) => layout = File.ReadAllText(Application.Path($"Resources/layout/{Application.ResourceName("Layout", layoutResID)}.axml"));
 
-    // Finds only the views whose android:id the layout holds.
+    // Only the views whose android:id the layout holds.
     public T FindViewById<T>(int id) where T : View, new()
     {
         var name = Application.ResourceName("Id", id);

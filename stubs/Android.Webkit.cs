@@ -15,10 +15,7 @@ public class WebResourceResponse
 
 public class WebSettings
 {
-    public bool JavaScriptEnabled;
-    public bool UseWideViewPort;
-    public bool BuiltInZoomControls;
-    public bool DisplayZoomControls;
+    public bool JavaScriptEnabled, UseWideViewPort, BuiltInZoomControls, DisplayZoomControls;
     public void SetGeolocationEnabled(bool flag) { }
     public void SetSupportZoom(bool support) { }
 }

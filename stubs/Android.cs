@@ -58,7 +58,7 @@ namespace Android.OS
         public string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) ? v as string : defaultValue;
     }
 
-    // The main thread: runs what is posted until the app's async void work has ended.
+    // The main thread: runs posted work until the app's async void work ends.
     public class Looper : SynchronizationContext
     {
         public static readonly Looper MainLooper = new();
@@ -122,8 +122,7 @@ namespace Android.Locations
 
     public class Location
     {
-        public double Latitude;
-        public double Longitude;
+        public double Latitude, Longitude;
     }
 
     public class LocationManager

@@ -1,4 +1,4 @@
-// Stand-in for the device's shell: the host's commands, one a line, each run on the app's main thread.
+// Stand-in for the device's shell: runs each host command on the app's main thread.
 using Android.Locations;
 using Android.Support.V7.App;
 using Gcm.Client;

@@ -1,4 +1,4 @@
-// Stand-in for Gcm.Client and Google's GCM service, which issues ids and delivers messages.
+// Stand-in for Gcm.Client and Google's GCM service.
 using Android;
 
 namespace Gcm.Client;

@@ -1,4 +1,4 @@
-// Stand-ins for the Azure notification hub, ShortcutBadger, the analytics service and the secure container's sign-in.
+// Stand-ins for the Azure notification hub, ShortcutBadger, analytics and the secure container's sign-in.
 namespace WindowsAzure.Messaging
 {
     public class NotificationHub

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GaldaLin.TouchApp.Viewer.Android.Tests;
 
-// Runs the app on the device stand-in, against the app server's stand-in started here.
+// Runs the app on the device stand-in against the app server's stand-in.
 public class AppTests
 {
     const string Url = "http://127.0.0.1:18080";
@@ -26,7 +26,7 @@ public class AppTests
         Console.SetOut(log);
     }
 
-    // Serves appInfo (Json.NET reads single quotes) as the server's, then signs in and starts the app.
+    // Serves appInfo (single quotes do for Json.NET), then signs in and starts the app.
     string Start(string appInfo)
     {
         File.WriteAllText("server/appinfo.json", appInfo);
@@ -57,6 +57,15 @@ public class AppTests
     [InlineData("disabled.html", "'Disabled'")]
     [InlineData("http://127.0.0.1:9/", "'Disabled'")]
     public void NoticePageFallsBackToTheBundledOne(string uri, string title) => Assert.Contains(title, Start($"{{'Disabled':true,'DisabledUri':'{uri}'}}"));
+
+    [Fact]
+    public void MissingBundledPageFallsBackToInlineHtml()
+    {
+        File.Move("Assets/baseFiles/disabled.html", "disabled.html");
+        var log = Start("{'Disabled':true}");
+        File.Move("disabled.html", "Assets/baseFiles/disabled.html");
+        Assert.Contains("'ERROR'", log);
+    }
 
     [Fact]
     public void EnabledAgainItHandsOverToMain()

@@ -1,4 +1,4 @@
-// Written by hand as the Android build would generate it from Resources/.
+// Written by hand, as the Android build makes it from Resources/.
 namespace GaldaLin.TouchApp.Viewer.Android
 {
     public class Resource
