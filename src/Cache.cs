@@ -37,5 +37,5 @@ public class Cache
             throw new AggregateException(errors);
     }
 
-    public WebResourceResponse Lookup(string url) => entries.TryGetValue(url, out var e) ? new WebResourceResponse(e.MimeType, "utf-8", new MemoryStream(e.Data)) : null;
+    public WebResourceResponse Lookup(string url) => entries.TryGetValue(url, out var e) ? new(e.MimeType, "utf-8", new MemoryStream(e.Data)) : null;
 }

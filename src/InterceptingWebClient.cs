@@ -21,15 +21,14 @@ public class InterceptingWebClient : WebViewClient
 
     public override void OnPageFinished(WebView view, string url)
     {
-        var cacheRequest = requested;
+        PageFinished?.Invoke(this, new() { CacheRequest = requested });
         requested = new();
-        PageFinished?.Invoke(this, new WebViewLoadedEventArgs { CacheRequest = cacheRequest });
     }
 
     public override void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl)
     {
         requested.Clear();
-        ReceivedError?.Invoke(this, new WebViewErrorEventArgs { FailingUrl = failingUrl });
+        ReceivedError?.Invoke(this, new() { FailingUrl = failingUrl });
     }
 }
 

@@ -43,7 +43,7 @@ public class Context
         Log.Info("ActivityManager", "unregistered " + receiver.GetType().Name);
     }
 
-    // Reaches the registered receivers, then the app's receivers whose [IntentFilter] names the action.
+    // Registered receivers first, then the app's whose [IntentFilter] names the action.
     public void SendBroadcast(Intent intent)
     {
         var targets = Receivers.Where(r => r.Action == intent.Action).Select(r => r.Receiver).Concat(Application.App.GetTypes()

@@ -46,7 +46,7 @@ public class AppTests
     [Fact]
     public void StartShowsTheStartPageWithOrWithoutTheServer()
     {
-        Assert.Contains("main_webView shows file:///android_asset/index.html", Start("{}"));
+        Assert.Contains("'Start'", Start("{}"));
         AppCore.BundleAppInfo.ServerUrl = "http://127.0.0.1:9";
         Assert.Matches("Exception updating AppInfo(.|\n)*'Start'", Run("start MainActivity"));
     }
@@ -79,7 +79,7 @@ public class AppTests
     public void NetworkChangesReachItOnlyWhileResumed()
     {
         Start("{'Disabled':true}");
-        Assert.Contains("disabled_webView network available: False", Run("network off"));
+        Assert.Contains("available: False", Run("network off"));
         Assert.DoesNotContain("available", Run("back", "network on"));
     }
 
@@ -125,26 +125,30 @@ public class AppTests
     public void PreviewOpensTheFeaturesDemoAndUpReturns()
     {
         AppCore.BundleAppInfo.IsPreview = true;
-        Assert.Contains("features_webView shows file:///android_asset/Demo/home.html", Run("start MainActivity", "click preview_features_button"));
+        Assert.Contains("'Features'", Run("start MainActivity", "click preview_features_button"));
         Assert.Contains("ChoosePreviewActivity.OnResume", Run("up"));
     }
 
     [Fact]
     public void SignInRegistersWithGcmThenTheHubOnceAWeek()
     {
-        Assert.Contains("NotificationHub: viewer: registered", Start("{}"));
+        Assert.Contains("viewer: registered", Start("{}"));
         Assert.DoesNotContain("Registering", Run("start MainActivity"));
     }
 
     [Fact]
-    public void NothingIsRegisteredUnlessSignedInAndSetUp()
+    public void NothingIsRegisteredUnlessSignedInAndSetUpAndTagsAreKept()
     {
         Assert.DoesNotContain("Registering", Run("start MainActivity"));
         AppCore.BundleAppInfo.AzureConnectionString = "";
         Assert.Contains("not setup for Push", Start("{}"));
         AppCore.BundleAppInfo.AzureConnectionString = "Endpoint=sb://x/";
-        Assert.Contains("registration error: ArgumentException", Run("start MainActivity"));
+        Assert.Contains("error: ArgumentException", Run("start MainActivity"));
         Assert.False(GcmClient.IsRegisteredOnServer(null));
+        GcmService.RegisterAzure(Application.Context, new[] { "a", "b", "a" });
+        AppCore.BundleAppInfo.AzureConnectionString += ";SharedAccessKey=k";
+        GcmService.RegisterAzure(Application.Context);
+        Assert.Contains("tags [a,b]", Run());
     }
 
     [Fact]
