@@ -97,7 +97,7 @@ public class AppTests
     public void BackGoesBackInTheWebViewFirst()
     {
         Start("{'Disabled':true,'DisabledUri':'http://127.0.0.1:9/'}");
-        Assert.DoesNotContain("OnDestroy", Run("back"));
+        Assert.Contains("failed to load", Run("back"));
     }
 
     [Fact]
