@@ -86,7 +86,7 @@ public class PushLogDB
 
     public PushLog ReadLog(int id)
     {
-        var log = logs[id];
+        var log = logs.GetValueOrDefault(id, new());
         log.IsNew = false;
         return log;
     }

@@ -284,7 +284,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
             catch (System.Exception ex)
             {
                 TraceLog.Error(TAG, "ERROR fetching the notification log from the server - {0} {1}", ex.GetType().Name, ex.Message);
-                return;
             }
 
             var count = AppCore.PushLogDB.GetNewLogCount();

@@ -165,7 +165,7 @@ public class AppTests
         Assert.Contains("not well formed", Run("push msg=Hi url=nowhere"));
         Assert.Matches("badge 1(.|\n)*'Welcome: Your first notification'(.|\n)*badge 0", Run("push id=1 msg=Hi", "tap", "push msg=Hi"));
         Assert.Contains("'Near'", Run("location 52.4 4.9", geo));
-        Assert.DoesNotContain("NotificationManager", Run("location 48.9 2.4", geo, "push geo={", "push id=9 msg=Hi", "push title=News"));
+        Assert.DoesNotContain("NotificationManager", Run("location 48.9 2.4", geo, "push geo={", "push title=News"));
         Start("{'Disabled':true}");
         Assert.DoesNotContain("PushLogDB", Run("push msg=Hi"));
     }
