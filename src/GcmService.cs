@@ -310,7 +310,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
         {
             if (string.IsNullOrWhiteSpace(geo.Message))
                 return false;
-            double brng = geo.Radius;
             double lat1 = geo.Latitude;
             double lon1 = geo.Longitude;
 
@@ -331,13 +330,12 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 return false;
             var lat2 = loc.Latitude;
             var lon2 = loc.Longitude;
-            double radDist = System.Convert.ToDouble(brng) / Re;
+            double radDist = geo.Radius / Re;
             double reachLimit = System.Math.Cos(radDist);
             double value = System.Math.Sin(lat1 * torad) * System.Math.Sin(lat2 * torad)
                     + System.Math.Cos(lat1 * torad) * System.Math.Cos(lat2 * torad) * System.Math.Cos((lon2 - lon1) * torad);
 
-            bool reached = reachLimit < value;
-            return reached;
+            return reachLimit < value;
         }
     }
 }
