@@ -194,10 +194,10 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 return;
             }
 
-            var url = extras.GetString("exturl", null);
-            if (url != null)
+            var extUrl = extras.GetString("exturl", null);
+            if (extUrl != null)
             {
-                url = url.ToLowerInvariant();
+                extUrl = extUrl.ToLowerInvariant();
             }
             var title = extras.GetString("title", null);
             if (title == null)
@@ -229,7 +229,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     else
                     {
                         myIntent.PutExtra("url", msgUrl);
-                        if(url == "true" && url != "0")
+                        if(extUrl == "true")
                         {
                             myIntent.PutExtra("exturl", true);
                         }
